@@ -4,6 +4,66 @@ using System.Threading;
 namespace Obritec.Schedulers
 {
     /// <summary>
+    /// Internal thread scheduler implementation.
+    /// </summary>
+    internal sealed class ThreadSchedulerInternal
+    {
+        /// <summary>
+        /// Implementation of method starting new thread.
+        /// </summary>
+        /// <param name="threadRoutine">Thread routine to be run.</param>
+        /// <param name="name">Thread's name.</param>
+        public void Run(ThreadStart threadRoutine, string name)
+        {
+            Thread thread = new Thread(threadRoutine);
+            thread.Name = name;
+            thread.Priority = Priority_;
+            thread.IsBackground = IsBackground_;
+            thread.Start();
+        }
+
+        /// <summary>
+        /// Gets or sets priority of started threads.
+        /// </summary>
+        public ThreadPriority Priority
+        {
+            get
+            {
+                return Priority_;
+            }
+            set
+            {
+                Priority_ = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets value indicating whether started threads are background or not.
+        /// </summary>
+        public bool IsBackground
+        {
+            get
+            {
+                return IsBackground_;
+            }
+            set
+            {
+                IsBackground_ = value;
+            }
+        }
+
+        /// <summary>
+        /// Thread's priority.
+        /// </summary>
+        private ThreadPriority Priority_ = ThreadPriority.Normal;
+
+        /// <summary>
+        /// Value indicating whether thread is background or not.
+        /// </summary>
+        private bool IsBackground_;
+    }
+
+    /// <summary>
     /// Scheduler using threads.
     /// </summary>
     /// <typeparam name="TWaitRule">Wait rule for use when waiting for &lt;see cref="Future"/&gt;.</typeparam>
