@@ -9,7 +9,7 @@ namespace ObritecTestProject
     [TestClass]
     public class ObritecUnitTest
     {
-        private BaseScheduler Scheduler_;
+        private Scheduler Scheduler_;
 
         [TestInitialize]
         public void MyTestInitialize()
