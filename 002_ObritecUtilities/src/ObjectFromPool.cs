@@ -39,11 +39,15 @@ namespace Obritec.Utilities
       Lock_                     = lockObj;
 
       PulseAll_                 = pulseAll;
+
+      Monitor.Enter(Lock_);
     }
 
     public LockWithWait ( object lockObj )
     {
       Lock_                     = lockObj;
+
+      Monitor.Enter(Lock_);
     }
 
     protected virtual void Dispose ( [MarshalAs(UnmanagedType.U1)] bool disposing )
