@@ -80,8 +80,9 @@ namespace Obritec.Schedulers
             }
             else if (IsReady && !Disposed_)
             {
-                // When ready but not yet disposed, the event would signal at once, so it is closed
-                // without waiting.
+                // When ready but not yet disposed, Set may still be about to signal the event, so
+                // it still waits for that signal, which comes at once, before closing the event.
+                Event_.WaitOne();
                 Dispose();
             }
             else
