@@ -114,16 +114,16 @@ namespace Obritec.Utilities
     {
       int sop;
 
-      // The size argument only decides whether the sum is zero. Any non-zero result gives
-      // ProcessorCount slots, otherwise one. For example, size 2 with multiply true and no extra
-      // gives 1*2+0 = 2, so a 4-processor machine gets 4 slots.
-      if ( MultiplyByNumberOfProcessors_ * size + Extra_ != 0 )
+      // With multiply set, the size is counted per processor, and the extra slots are added after.
+      // For example, size 2 with multiply true and no extra gives 2*4+0 = 8 slots on a 4-processor
+      // machine.
+      if ( MultiplyByNumberOfProcessors_ != 0 )
       {
-        sop = System.Environment.ProcessorCount;
+        sop = size * System.Environment.ProcessorCount + Extra_;
       }
       else
       {
-        sop = 1;
+        sop = size + Extra_;
       }
 
       Size_ = sop;

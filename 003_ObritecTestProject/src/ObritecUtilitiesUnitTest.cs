@@ -26,6 +26,16 @@ namespace ObritecTestProject
     {
     }
 
+    [ObjectPoolTypeConfig(5, false, 2)]
+    public sealed class FixedSizeItem : PooledItem
+    {
+    }
+
+    [ObjectPoolTypeConfig(3)]
+    public sealed class PerProcessorItem : PooledItem
+    {
+    }
+
     [TestClass]
     public class ObritecUtilitiesUnitTest
     {
@@ -90,6 +100,25 @@ namespace ObritecTestProject
                 () => held[0].Dispose());
             Assert.AreSame(held[0].Instance, next);
             Assert.IsFalse(next.Used);
+        }
+
+        [TestMethod]
+        public void ObjectFromPoolTakesItsSizeFromTheConfigAttribute()
+        {
+            AssertPoolHolds<FixedSizeItem>(7);
+            AssertPoolHolds<PerProcessorItem>(3 * Environment.ProcessorCount);
+        }
+
+        /// <summary>
+        /// Takes pooled objects until one blocks, checks that this happens after the given size,
+        /// then frees one so that the last is taken.
+        /// </summary>
+        private static void AssertPoolHolds<T>(int size) where T : class, IResetable, new()
+        {
+            List<ObjectFromPool<T>> held = new List<ObjectFromPool<T>>();
+            AssertBlocksUntil(() => { while (held.Count <= size) { held.Add(new ObjectFromPool<T>()); } },
+                () => held[0].Dispose());
+            Assert.AreEqual(size + 1, held.Count);
         }
 
         /// <summary>
