@@ -3,12 +3,12 @@ using Obritec.Schedulers;
 namespace Obritec
 {
     /// <summary>
-    /// Code block runner handing code blocks with their futures to a &lt;see cref="Scheduler"/&gt;.
+    /// Code block runner handing code blocks with their futures to a <see cref="Scheduler"/>.
     /// </summary>
     public class Block
     {
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="Block"/&gt; class.
+        /// Initializes a new instance of the <see cref="Block"/> class.
         /// </summary>
         /// <param name="scheduler">Scheduler running code blocks.</param>
         public Block(Scheduler scheduler)

@@ -10,12 +10,12 @@ namespace Obritec
     public delegate void FutureCallback(Future future);
 
     /// <summary>
-    /// Future connected with code block run by a &lt;see cref="Scheduler"/&gt;.
+    /// Future connected with code block run by a <see cref="Scheduler"/>.
     /// </summary>
     public class Future
     {
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="Future"/&gt; class.
+        /// Initializes a new instance of the <see cref="Future"/> class.
         /// </summary>
         /// <param name="callback">Callback called when code block is completed; may be null.</param>
         /// <param name="name">Name of future.</param>

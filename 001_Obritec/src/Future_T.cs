@@ -14,7 +14,7 @@ namespace Obritec
 	public class Future<T> : Future
 	{
 		/// <summary>
-		/// Initializes a new instance of the &lt;see cref="Future{T}"/&gt; class.
+		/// Initializes a new instance of the <see cref="Future{T}"/> class.
 		/// </summary>
 		/// <param name="callback">Callback called when code block is completed; may be null.</param>
 		/// <param name="name">Name of future.</param>
@@ -35,7 +35,7 @@ namespace Obritec
 		}
 
 		/// <summary>
-		/// Gets value returned by code block, waiting as &lt;see cref="Wait"/&gt; does.
+		/// Gets value returned by code block, waiting as <see cref="Wait"/> does.
 		/// </summary>
 		public T Value
 		{

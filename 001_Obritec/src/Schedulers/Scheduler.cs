@@ -3,19 +3,19 @@ using System;
 namespace Obritec.Schedulers
 {
     /// <summary>
-    /// Action executed inside of method &lt;see cref="Scheduler.Run(RunBlockAction,Future)"/&gt;.
+    /// Action executed inside of method <see cref="Scheduler.Run(RunBlockAction,Future)"/>.
     /// </summary>
     public delegate void RunBlockAction();
 
     /// <summary>
-    /// Action (function with return value) executed inside of method &lt;see cref="Scheduler.Run(RunBlockAction{TReturnValue},Future{TReturnValue})"/&gt;.
+    /// Action (function with return value) executed inside of method <see cref="Scheduler.Run{TReturnValue}(RunBlockAction{TReturnValue},Future{TReturnValue})"/>.
     /// </summary>
     /// <typeparam name="TReturnValue">Return value type.</typeparam>
     /// <returns>Returns return value of this action.</returns>
     public delegate TReturnValue RunBlockAction<TReturnValue>();
 
     /// <summary>
-    /// Action (function with return value) executed inside of method &lt;see cref="Scheduler.Run{TInstance,TReturnValue}(TInstance,ReturnAction{TInstance,TReturnValue},Future{TReturnValue})"/&gt;.
+    /// Action (function with return value) executed inside of method <see cref="Scheduler.Run{TInstance,TReturnValue}(TInstance,ReturnAction{TInstance,TReturnValue},Future{TReturnValue})"/>.
     /// </summary>
     /// <param name="obj">Object to be passed to this action.</param>
     /// <returns>Returns return value of this action.</returns>

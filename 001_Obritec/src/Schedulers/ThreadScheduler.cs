@@ -66,12 +66,12 @@ namespace Obritec.Schedulers
     /// <summary>
     /// Scheduler using threads.
     /// </summary>
-    /// <typeparam name="TWaitRule">Wait rule for use when waiting for &lt;see cref="Future"/&gt;.</typeparam>
+    /// <typeparam name="TWaitRule">Wait rule for use when waiting for <see cref="Future"/>.</typeparam>
     public class ThreadScheduler<TWaitRule> : Scheduler
         where TWaitRule : WaitRule, new()
     {
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="ThreadScheduler&lt;TWaitRule&gt;"/&gt; class.
+        /// Initializes a new instance of the <see cref="ThreadScheduler{TWaitRule}"/> class.
         /// </summary>
         public ThreadScheduler()
         {
@@ -79,7 +79,7 @@ namespace Obritec.Schedulers
         }
 
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="ThreadScheduler&lt;TWaitRule&gt;"/&gt; class.
+        /// Initializes a new instance of the <see cref="ThreadScheduler{TWaitRule}"/> class.
         /// </summary>
         /// <param name="priority">Thread's priority.</param>
         public ThreadScheduler(ThreadPriority priority)
@@ -90,7 +90,7 @@ namespace Obritec.Schedulers
         }
 
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="ThreadScheduler&lt;TWaitRule&gt;"/&gt; class.
+        /// Initializes a new instance of the <see cref="ThreadScheduler{TWaitRule}"/> class.
         /// </summary>
         /// <param name="isBackground">Value indicating whether thread is background or not.</param>
         public ThreadScheduler(bool isBackground)
@@ -101,7 +101,7 @@ namespace Obritec.Schedulers
         }
 
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="ThreadScheduler&lt;TWaitRule&gt;"/&gt; class.
+        /// Initializes a new instance of the <see cref="ThreadScheduler{TWaitRule}"/> class.
         /// </summary>
         /// <param name="priority">Thread's priority.</param>
         /// <param name="isBackground">Value indicating whether thread is background or not.</param>
@@ -239,7 +239,7 @@ namespace Obritec.Schedulers
     public sealed class ThreadScheduler : ThreadScheduler<ManualResetEventWaitRule>
     {
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="ThreadScheduler"/&gt; class.
+        /// Initializes a new instance of the <see cref="ThreadScheduler"/> class.
         /// </summary>
         public ThreadScheduler()
         {
@@ -247,7 +247,7 @@ namespace Obritec.Schedulers
         }
 
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="ThreadScheduler"/&gt; class.
+        /// Initializes a new instance of the <see cref="ThreadScheduler"/> class.
         /// </summary>
         /// <param name="priority">Thread's priority.</param>
         public ThreadScheduler(ThreadPriority priority)
@@ -256,7 +256,7 @@ namespace Obritec.Schedulers
         }
 
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="ThreadScheduler"/&gt; class.
+        /// Initializes a new instance of the <see cref="ThreadScheduler"/> class.
         /// </summary>
         /// <param name="isBackground">Value indicating whether thread is background or not.</param>
         public ThreadScheduler(bool isBackground)
@@ -265,7 +265,7 @@ namespace Obritec.Schedulers
         }
 
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="ThreadScheduler"/&gt; class.
+        /// Initializes a new instance of the <see cref="ThreadScheduler"/> class.
         /// </summary>
         /// <param name="priority">Thread's priority.</param>
         /// <param name="isBackground">Value indicating whether thread is background or not.</param>

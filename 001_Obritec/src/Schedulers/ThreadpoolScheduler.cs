@@ -23,7 +23,7 @@ namespace Obritec.Schedulers
     /// <summary>
     /// Scheduler using threadpool.
     /// </summary>
-    /// <typeparam name="TWaitRule">Wait rule for use when waiting for &lt;see cref="Future"/&gt;.</typeparam>
+    /// <typeparam name="TWaitRule">Wait rule for use when waiting for <see cref="Future"/>.</typeparam>
     public class ThreadpoolScheduler<TWaitRule> : Scheduler
         where TWaitRule : WaitRule, new()
     {

@@ -4,12 +4,12 @@ using System.Threading;
 namespace Obritec.Schedulers
 {
     /// <summary>
-    /// Wait rule used for waiting for &lt;see cref="Future"/&gt;.
+    /// Wait rule used for waiting for <see cref="Future"/>.
     /// </summary>
     public abstract class WaitRule
     {
         /// <summary>
-        /// Waits for &lt;see cref="Future"/&gt; to be ready or peforms something. (How wait rule behaves is implementation specific.)
+        /// Waits for <see cref="Future"/> to be ready or performs something. (How wait rule behaves is implementation specific.)
         /// </summary>
         public abstract void Wait();
 
@@ -63,12 +63,12 @@ namespace Obritec.Schedulers
     }
 
     /// <summary>
-    /// Wait rule based on &lt;see cref="ManualResetEvent"/&gt;.
+    /// Wait rule based on <see cref="ManualResetEvent"/>.
     /// </summary>
     public sealed class ManualResetEventWaitRule : WaitRule, IDisposable
     {
         /// <summary>
-        /// Waits for &lt;see cref="Future"/&gt; to be ready.
+        /// Waits for <see cref="Future"/> to be ready.
         /// </summary>
         public override void Wait()
         {
@@ -174,7 +174,7 @@ namespace Obritec.Schedulers
     public sealed class SpinWaitRule : WaitRule
     {
         /// <summary>
-        /// Waits for &lt;see cref="Future"/&gt; to be ready
+        /// Waits for <see cref="Future"/> to be ready
         /// </summary>
         public override void Wait()
         {

@@ -11,14 +11,14 @@ namespace Obritec.Utilities
         where TWaitHandle : WaitHandle
     {
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="DataWithWaitHandle&lt;TResult, TWaitHandle&gt;"/&gt; class.
+        /// Initializes a new instance of the <see cref="DataWithWaitHandle{TData, TWaitHandle}"/> class.
         /// </summary>
         public DataWithWaitHandle()
         {
         }
 
         /// <summary>
-        /// Initializes a new instance of the &lt;see cref="DataWithWaitHandle&lt;TResult, TWaitHandle&gt;"/&gt; class.
+        /// Initializes a new instance of the <see cref="DataWithWaitHandle{TData, TWaitHandle}"/> class.
         /// </summary>
         /// <param name="data">Data.</param>
         /// <param name="handle">Handle.</param>
