@@ -11,37 +11,37 @@ namespace Obritec.Utilities
 	{
 		public static T Acquire ()
 		{
-			var pollSize = global::Obritec.Utilities.ObjectPool <T>.Pool_.Length;
+			var poolSize = Pool_.Length;
 
-			using (var lockPollSizeOfPool =
-				   new global::Obritec.Utilities.Lock (
-							ObjectPool <T>.AcquireReleaseSharedLock_,
-							ObjectPool <T>.IsPoolBusy_)) {
-				for (var I = 0; I < pollSize; ++I) {
-					if (ObjectPool <T>.Pool_ [I].InUse) {
+			using (var acquireReleaseLock =
+				   new Lock (
+							AcquireReleaseSharedLock_,
+							IsPoolBusy_)) {
+				for (var I = 0; I < poolSize; ++I) {
+					if (Pool_ [I].InUse) {
 						continue;
 					}
 
-					ObjectPool <T>.Pool_ [I].InUse = true;
-					++ObjectPool <T>.PoolUseCounter_;
+					Pool_ [I].InUse = true;
+					++PoolUseCounter_;
 
-					return ObjectPool <T>.Pool_ [I].Instance;
+					return Pool_ [I].Instance;
 				}
 			}
 
 			// Reached only when every slot was marked in use during the locked scan.
-			throw new global::System.InvalidOperationException ();
+			throw new InvalidOperationException ();
 		}
 
 		public static void Release (ref T acquiredObj)
 		{
 			// Matching is by reference; an object not taken from this pool throws
 			// ArgumentException instead.
-			if (null == acquiredObj) throw new global::System.ArgumentNullException ();
+			if (null == acquiredObj) throw new ArgumentNullException ();
 
-			for (var I = 0; I < global::Obritec.Utilities.ObjectPool <T>.Pool_.Length; ++I) {
+			for (var I = 0; I < Pool_.Length; ++I) {
 				if (false == object.ReferenceEquals (
-					global::Obritec.Utilities.ObjectPool <T>.Pool_ [I].Instance,
+					Pool_ [I].Instance,
 					acquiredObj)) {
 
 					continue;
@@ -51,12 +51,12 @@ namespace Obritec.Utilities
 				// take the object mid-reset.
 				acquiredObj.Reset ();
 
-				using (var lockPollIter = new global::Obritec.Utilities.Lock (
-				       	ObjectPool <T>.AcquireReleaseSharedLock_)) {
+				using (var acquireReleaseLock = new Lock (
+				       	AcquireReleaseSharedLock_)) {
 					
-					--ObjectPool <T>.PoolUseCounter_;
+					--PoolUseCounter_;
 
-					ObjectPool <T>.Pool_ [I].InUse = false;
+					Pool_ [I].InUse = false;
 				}
 
 				// Clearing the caller's reference discourages use after return.
@@ -65,31 +65,29 @@ namespace Obritec.Utilities
 				return;
 			}
 
-			throw new global::System.ArgumentException ();
+			throw new ArgumentException ();
 		}
 
-		[return: global::System.Runtime.InteropServices.MarshalAs (
-			global::System.Runtime.InteropServices.UnmanagedType.U1)]
 		private static bool IsPoolBusy ()
 		{
-			return global::Obritec.Utilities.ObjectPool <T>.PoolUseCounter_
-					== global::Obritec.Utilities.ObjectPool <T>.Pool_.Length;
+			return PoolUseCounter_
+					== Pool_.Length;
 		}
 
 		private static int SizeOfPool ()
 		{
-			return (2 * global::System.Environment.ProcessorCount) + 1;
+			return (2 * Environment.ProcessorCount) + 1;
 		}
 
-		private static readonly global::System.Object
+		private static readonly object
 			AcquireReleaseSharedLock_;
 
-		private static readonly global::Obritec.Utilities.ObjectPool <T>.PoolSlot []
+		private static readonly PoolSlot []
 			Pool_;
 
 		private static int PoolUseCounter_;
 
-		private static readonly global::Obritec.Utilities.Lock.WaitPredicate
+		private static readonly Lock.WaitPredicate
 			IsPoolBusy_ = IsPoolBusy;
 
 		private class PoolSlot
