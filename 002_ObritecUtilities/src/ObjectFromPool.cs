@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using System.Runtime.InteropServices;
 
 namespace Obritec.Utilities
 {
@@ -50,7 +49,7 @@ namespace Obritec.Utilities
       Monitor.Enter(Lock_);
     }
 
-    protected virtual void Dispose ( [MarshalAs(UnmanagedType.U1)] bool disposing )
+    protected virtual void Dispose ( bool disposing )
     {
       if ( disposing )
       {
@@ -73,21 +72,21 @@ namespace Obritec.Utilities
 
     private int                 Extra_;
 
-    private int                 MultiplyByNumberOfProcessors_ = 1;
+    private bool                MultiplyByNumberOfProcessors_ = true;
 
-    public ObjectPoolTypeConfigAttribute ( int size, [MarshalAs(UnmanagedType.U1)] bool multiplyByNumberOfProcessors,  int extraElementInPool )
+    public ObjectPoolTypeConfigAttribute ( int size, bool multiplyByNumberOfProcessors,  int extraElementInPool )
     {
       // Extra_ must be set before SetSizeOfPool runs, because that method reads it.
       Extra_                                  = extraElementInPool;
 
-      MultiplyByNumberOfProcessors_           = multiplyByNumberOfProcessors ? 1 : 0;
+      MultiplyByNumberOfProcessors_           = multiplyByNumberOfProcessors;
 
       SetSizeOfPool(size);
     }
 
-    public ObjectPoolTypeConfigAttribute ( int size,  [MarshalAs(UnmanagedType.U1)] bool multiplyByNumberOfProcessors )
+    public ObjectPoolTypeConfigAttribute ( int size,  bool multiplyByNumberOfProcessors )
     {
-      MultiplyByNumberOfProcessors_           = multiplyByNumberOfProcessors ? 1 : 0;
+      MultiplyByNumberOfProcessors_           = multiplyByNumberOfProcessors;
 
       SetSizeOfPool(size);
     }
@@ -117,7 +116,7 @@ namespace Obritec.Utilities
       // With multiply set, the size is counted per processor, and the extra slots are added after.
       // For example, size 2 with multiply true and no extra gives 2*4+0 = 8 slots on a 4-processor
       // machine.
-      if ( MultiplyByNumberOfProcessors_ != 0 )
+      if ( MultiplyByNumberOfProcessors_ )
       {
         sop = size * System.Environment.ProcessorCount + Extra_;
       }
@@ -256,29 +255,26 @@ namespace Obritec.Utilities
       }
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     private static bool IsPoolBusy ()
     {
-      int plen = Pool_.Length;
-
-      return PoolUseCounter_ == plen ? true : false;
+      return PoolUseCounter_ == Pool_.Length;
     }
 
     private static int SizeOfPool ()
     {
       // With inherit set to true, an attribute on a base class also counts, and the first one
       // found is used.
-      object[] ljtca                              = typeof(T).GetCustomAttributes(typeof(ObjectPoolTypeConfigAttribute), true);
+      object[] configAttributes                   = typeof(T).GetCustomAttributes(typeof(ObjectPoolTypeConfigAttribute), true);
       
-      if ( ljtca.Length > 0 )
+      if ( configAttributes.Length > 0 )
       {
-        return ((ObjectPoolTypeConfigAttribute)ljtca[0]).SizeOfPool;
+        return ((ObjectPoolTypeConfigAttribute)configAttributes[0]).SizeOfPool;
       }
       
       return DefaultPoolConfig.Size();
     }
 
-    protected virtual void Dispose ( [MarshalAs(UnmanagedType.U1)] bool disposing )
+    protected virtual void Dispose ( bool disposing )
     {
       if ( disposing )
       {
