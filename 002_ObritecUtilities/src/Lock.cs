@@ -33,9 +33,9 @@ namespace Obritec.Utilities
         }
 
         // This code added to correctly implement the disposable pattern.
-        protected virtual void Dispose(Boolean b)
+        protected virtual void Dispose(Boolean disposing)
         {
-            if(b == true) //managed
+            if(disposing == true) //managed
                 CleanupManaged();
         }
 
