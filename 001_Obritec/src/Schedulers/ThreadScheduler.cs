@@ -173,7 +173,7 @@ namespace Obritec.Schedulers
         /// <param name="instance">Instance passed to code block.</param>
         /// <param name="codeBlock">Code block to be run.</param>
         /// <param name="future">Future to be set.</param>
-        protected override void RunCore<TInstance>(TInstance instance, System.Action<TInstance> codeBlock, Future future)
+        protected override void RunCore<TInstance>(TInstance instance, Action<TInstance> codeBlock, Future future)
         {
             // The instance is captured by the anonymous delegate, so the block gets the value
             // passed to this call even if the caller's variable changes later.

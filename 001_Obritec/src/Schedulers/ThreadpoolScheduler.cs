@@ -82,7 +82,7 @@ namespace Obritec.Schedulers
         /// <param name="instance">Instance passed to code block.</param>
         /// <param name="codeBlock">Code block to be run.</param>
         /// <param name="future">Future to be set.</param>
-        protected override void RunCore<TInstance>(TInstance instance, System.Action<TInstance> codeBlock, Future future)
+        protected override void RunCore<TInstance>(TInstance instance, Action<TInstance> codeBlock, Future future)
         {
             ThreadpoolSchedulerInternal.Run(delegate(object st)
             {
