@@ -78,17 +78,11 @@ namespace Obritec.Schedulers
             {
                 return;
             }
-            else if (IsReady && !Disposed_)
-            {
-                // When ready but not yet disposed, Set may still be about to signal the event, so
-                // it still waits for that signal, which comes at once, before closing the event.
-                Event_.WaitOne();
-                Dispose();
-            }
             else
             {
                 // The wait blocks until Set signals, and the event is closed afterwards, which
-                // makes this rule good for one wait only.
+                // makes this rule good for one wait only. When already ready, Set may still be
+                // about to signal, so the wait is kept and ends with that signal.
                 Event_.WaitOne();
                 Dispose();
             }
